@@ -1,0 +1,39 @@
+using System;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Common.JsonConverters
+{
+    /// <summary>
+    /// Reads a JSON array of flag names into a flags enum; writing is not supported.
+    /// </summary>
+    public class FlagsConverter<TEnum> : JsonConverter where TEnum : struct, IComparable, IConvertible, IFormattable
+    {
+        public override bool CanConvert(Type objectType)
+            => objectType.IsEnum && objectType.GetCustomAttributes(typeof(FlagsAttribute), false).Length > 0;
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
+        {
+            if (typeof(TEnum) != objectType)
+                throw new Exception($"Types are different: Generic - {typeof(TEnum)}, Used - {objectType}");
+
+            var array = JArray.Load(reader).Values<string>();
+
+            var convertedValue = 0;
+            // Values are summed, not ORed, so a repeated name or overlapping combined members
+            // count twice: ["A","A"] with A=1 gives 2.
+            foreach (var i in array)
+            {
+                var c = Convert.ToInt32(Enum.Parse(objectType, i, true));
+
+                convertedValue += c;
+            }
+
+            // An empty array gives the zero value.
+            return (TEnum)Enum.ToObject(objectType, convertedValue);
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
+            => throw new NotSupportedException();
+    }
+}

@@ -1,0 +1,17 @@
+namespace Common.Validation.DataErrorValidation.Rules
+{
+	public class ValueRequiredValidation : IValidationRule<string>
+	{
+		private const string ErrorMessage = "This field is required.";
+
+		public string ValidationMessage { get; set; } = "This field is required.";
+
+		/// <summary>
+		/// Whitespace-only text counts as a value here, unlike the length rules.
+		/// </summary>
+		public bool Check(string value)
+		{
+			return !string.IsNullOrEmpty(value);
+		}
+	}
+}
