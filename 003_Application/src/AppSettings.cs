@@ -20,6 +20,7 @@ namespace Application
         public static string BaseUrl { get; private set; }
         public static AppEnvironment Environment { get; private set; }
         public static AzureAd AzureAd { get; private set; }
+        public static string RdpSigningUrl { get; private set; }
 
         public static void SetupSettings(string appSettingsDirectory, string appLocation)
         {
@@ -60,6 +61,7 @@ namespace Application
                 _configuration = builder.Build();
 
                 BaseUrl = _configuration["BaseUrl"];
+                RdpSigningUrl = _configuration["RdpSigningUrl"];
 
                 // A missing or unknown Environment value falls back to Staging.
                 Environment = Enum.TryParse(_configuration["Environment"], out AppEnvironment result) ? result : AppEnvironment.Staging;

@@ -1,6 +1,5 @@
 using System;
 using Application.Services.Credentials;
-using Application.Window;
 
 namespace Application
 {

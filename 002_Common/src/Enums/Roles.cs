@@ -27,6 +27,7 @@ namespace Common.Enums
         CustomerRoles = CustomerAdmin | CustomerUser,
         NoFiltersRoles = msptechnician | CustomerRoles | PersonalRoles,
         OnPremisesRoles = SpTechAdmin | msptechnician | CustomerRoles,
+        UserRole = SpUser | CustomerUser,
         /// <summary>
         /// AllRoles leaves out PersonalUser and FreePersonalUser, so personal roles fail a test
         /// against it.

@@ -191,35 +191,35 @@ namespace Application.Context
 
         private ApplicationRoles GetApplicationRole(Roles userRole, bool spApplicationWasApproved, bool canHaveCustomerElements)
         {
-            // Cases are tried in order, and the guards matter. For ServiceProviderTechUser, an
+            // Cases are tried in order, and the guards matter. For msptechnician, an
             // unapproved application gives CorpTechUser before canHaveCustomerElements is checked.
             // An approved one with customer elements gives TechAdmin, and without them SpTechUser.
             // A value matching no single case, such as two roles combined, reaches default and
             // throws.
             switch (userRole)
             {
-                case Roles.ServiceProviderAdmin when !spApplicationWasApproved:
+                case Roles.mspadmin when !spApplicationWasApproved:
                     return ApplicationRoles.CorpAdmin;
 
-                case Roles.ServiceProviderAdmin when spApplicationWasApproved:
+                case Roles.mspadmin when spApplicationWasApproved:
                     return ApplicationRoles.SpAdmin;
 
-                case Roles.ServiceProviderTechAdmin when spApplicationWasApproved:
+                case Roles.SpTechAdmin when spApplicationWasApproved:
                     return ApplicationRoles.SpTechAdmin;
 
-                case Roles.ServiceProviderTechAdmin when !spApplicationWasApproved:
+                case Roles.SpTechAdmin when !spApplicationWasApproved:
                     return ApplicationRoles.CorpTechAdmin;
 
-                case Roles.ServiceProviderTechUser when !spApplicationWasApproved:
+                case Roles.msptechnician when !spApplicationWasApproved:
                     return ApplicationRoles.CorpTechUser;
 
-                case Roles.ServiceProviderTechUser when canHaveCustomerElements:
+                case Roles.msptechnician when canHaveCustomerElements:
                     return ApplicationRoles.TechAdmin;
 
-                case Roles.ServiceProviderTechUser when !canHaveCustomerElements:
+                case Roles.msptechnician when !canHaveCustomerElements:
                     return ApplicationRoles.SpTechUser;
 
-                case Roles.SpAdminNotActivated:
+                case Roles.spadminnotactivated:
                     return ApplicationRoles.SpAdminNotActivated;
 
                 case Roles.CustomerAdmin:

@@ -52,7 +52,7 @@ namespace Application.CustomerDomain
             {
                 // ApiResponseException becomes a plain Exception without the original as inner
                 // exception. Other exceptions, cancellation included, pass through.
-                throw new Exception("Unable to load assigned applications");
+                throw new Exception("Unable to load customer domains");
             }
         }
     }

@@ -38,7 +38,7 @@ namespace Application.Dto
         public Guid? DomainId { get; set; }
 
         [JsonProperty("domainStatus")]
-        public int DomainStatus { get; set; }
+        public DomainStatus DomainStatus { get; set; }
 
         [JsonProperty("isOnpremise")]
         public bool IsOnpremise { get; set; }

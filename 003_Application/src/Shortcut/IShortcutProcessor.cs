@@ -15,6 +15,17 @@ using Application.Shortcut.Handlers;
 namespace Application.Shortcut
 {
     /// <summary>
+    /// Entry point for handling a shortcut file opened by the user.
+    /// </summary>
+    public interface IShortcutProcessor
+    {
+        /// <summary>
+        /// Takes the path of the shortcut file to process.
+        /// </summary>
+        Task ProcessAsync(string filePath);
+    }
+
+    /// <summary>
     /// Opens a shortcut file and passes it to the first handler, in key order, whose CanHandle
     /// returns true.
     /// </summary>

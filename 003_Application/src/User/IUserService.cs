@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Application.Dto;
 using Application.Models;
+using Domain.Shortcut;
 
 namespace Application.User
 {
@@ -25,7 +26,7 @@ namespace Application.User
         /// <param name="userName">
         /// The user name to validate.
         /// </param>
-        Task<SignInResult> PerformSigninValidationWithCheckAsync(string userName);
+        Task<UserValidationResult> PerformSigninValidationWithCheckAsync(string userName);
 
         /// <summary>
         /// Performs login of the user with the given login data.

@@ -11,6 +11,7 @@ using Common.Enums;
 using Common.Exceptions;
 using Common.Network;
 using Domain;
+using Domain.Shortcut;
 using Domain.User;
 using NLog;
 
@@ -164,15 +165,15 @@ namespace Application.User
         }
 
         /// <summary>
-        /// Accounts carrying the RemoteSession role are refused here, even though validation has
+        /// Accounts carrying the noncorporateuser role are refused here, even though validation has
         /// already written their data into the context.
         /// </summary>
-        public async Task<SignInResult> PerformSigninValidationWithCheckAsync(string userName)
+        public async Task<UserValidationResult> PerformSigninValidationWithCheckAsync(string userName)
         {
             var authenticationModel = await PerformSigninValidationAsync(userName).ConfigureAwait(false);
             var roles = ApplicationContext.Instance.UserRole;
 
-            if (roles.HasFlag(Roles.RemoteSession))
+            if (roles.HasFlag(Roles.noncorporateuser))
             {
                 throw new LoginException("Invalid login email address", new InvalidRoleException(roles));
             }

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Application.Context;
 using Application.Dto;
-using Application.Environment;
 using Application.PublishedApps.Models;
 using Common.Exceptions;
 using Common.Network;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Application.Dto;
 using Application.Helpers;
-using Application.Interfaces;
 using AutoMapper;
 using Common.Exceptions;
 using Common.Network;

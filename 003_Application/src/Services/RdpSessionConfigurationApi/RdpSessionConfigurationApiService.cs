@@ -3,7 +3,6 @@ using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
-using Application.Interfaces;
 using Application.Dto;
 using Common.Network;
 using Common.Exceptions;
@@ -50,8 +49,8 @@ namespace Application.Services.RdpSessionConfigurationApi
 
         public async Task<string> SignRdpFileContent(string rdpContent, string signingKey)
         {
-            // Signing always goes to this fixed host, whatever baseUrl other calls use.
-            var url = new Uri("https://rdp-sign.example/api/SignRdpContent/SignContent");
+            // Signing goes to the configured RdpSigningUrl, else to this fixed host, whatever baseUrl other calls use.
+            var url = new Uri(string.IsNullOrEmpty(AppSettings.RdpSigningUrl) ? "https://rdp-sign.example/api/SignRdpContent/SignContent" : AppSettings.RdpSigningUrl);
 
             var requestObject = new HttpRequestMessage(HttpMethod.Post, url);
 

@@ -1,4 +1,5 @@
 using Application.Helpers;
+using Domain.Shortcut;
 using NLog;
 using System.Collections.Generic;
 using System.IO;

@@ -14,17 +14,17 @@ namespace FenleLio.WindowsConnector.Application.Helpers
         /// <summary>
         /// A static field that can be reassigned, which would change every check that uses it.
         /// </summary>
-        public static Roles TechRoles = Roles.SpTechUser | Roles.CorpTechUser | Roles.TechAdmin;
+        public static Roles TechRoles = Roles.msptechnician;
 
         public static bool IsMspAdmin(Roles roles)
         {
-            return roles.HasFlag(Roles.MspAdmin);
+            return roles.HasFlag(Roles.mspadmin);
         }
 
         public static bool CanNavigateToAppsFromWelcomePage(ApplicationRoles applicationRoles)
         {
             return applicationRoles == ApplicationRoles.CustomerUser
-                || applicationRoles == ApplicationRoles.FreeCustomerUser
+                || applicationRoles == ApplicationRoles.FreePersonalUser
                 || applicationRoles == ApplicationRoles.SpTechUser
                 || applicationRoles == ApplicationRoles.CorpAdmin
                 || applicationRoles == ApplicationRoles.CorpTechUser
@@ -60,7 +60,7 @@ namespace FenleLio.WindowsConnector.Application.Helpers
 
         public static bool IsRegisteredAdmin(this Roles role)
         {
-            return role == Roles.UserAdmin || role == Roles.MspAdmin;
+            return role == Roles.CustomerAdmin || role == Roles.mspadmin;
         }
         /// <summary>
         /// Unlike CanViewCustomerMachines, true when role contains at least one tech flag.

@@ -1,0 +1,8 @@
+namespace Domain.Shortcut;
+
+public enum AuthenticationResult
+{
+    OK,
+    Failed,
+    IncorrectTrustedDevice
+}

@@ -1,0 +1,11 @@
+namespace Domain.Shortcut;
+
+public enum ShortcutProcessingStatus
+{
+    Success,
+    Failed,
+    Warning,
+    Expired,
+    Blocked,
+    Canceled
+}

@@ -1,0 +1,9 @@
+namespace Common.Validation.DataErrorValidation.Rules
+{
+	public interface IValidationRule<T>
+	{
+		string ValidationMessage { get; set; }
+
+		bool Check(T value);
+	}
+}

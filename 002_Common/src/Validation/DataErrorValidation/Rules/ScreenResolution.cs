@@ -1,0 +1,8 @@
+namespace Common.Validation.DataErrorValidation.Rules
+{
+	public enum ScreenResolution
+	{
+		Height,
+		Width
+	}
+}

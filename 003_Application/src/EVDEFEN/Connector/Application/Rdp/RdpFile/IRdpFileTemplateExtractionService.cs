@@ -1,0 +1,11 @@
+namespace EVDEFEN.Connector.Application.Rdp.RdpFile
+{
+    public interface IRdpFileTemplateExtractionService
+    {
+        /// <summary>
+        /// The .rdp file template for a RemoteApp session, with the placeholders {address},
+        /// {program}, {cmdline} and {name}.
+        /// </summary>
+        string ExtractTemplate();
+    }
+}

@@ -1,0 +1,8 @@
+namespace FenleLio.Connector.Common.Enums
+{
+    public enum RelayTunnelState
+    {
+        InProgress,
+        Timeout
+    }
+}

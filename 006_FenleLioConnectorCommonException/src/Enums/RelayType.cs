@@ -1,0 +1,8 @@
+namespace FenleLio.Connector.Common.Enums
+{
+    public enum RelayType
+    {
+        AzureRelay,
+        FenleLioRelay
+    }
+}
