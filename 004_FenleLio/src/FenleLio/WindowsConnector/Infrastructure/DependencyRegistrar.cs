@@ -1,10 +1,13 @@
 using Application;
 using Application.CustomerDomain;
 using Application.PublishedApps.Services;
+using Application.Services.AzureAd;
 using Application.Services.BrandingApi;
 using Application.Services.LoginApi;
 using Application.Services.MachinesApi;
 using Application.Services.RdpConfigurationApi;
+using Application.Services.RdpSessionConfigurationApi;
+using Application.Shortcut;
 using Application.User;
 using FenleLio.WindowsConnector.Application.Machines.Services;
 using Unity;
@@ -34,7 +37,10 @@ namespace FenleLio.WindowsConnector.Infrastructure
                 .RegisterType<ISetupMfaApiService, SetupMfaApiService>()
                 .RegisterType<IResetMfaApiService, ResetMfaApiService>()
                 .RegisterType<IPasswordManagementApiService, PasswordManagementApiService>()
-                .RegisterType<IRdpConfigurationApiService, RdpConfigurationApiService>();
+                .RegisterType<IRdpConfigurationApiService, RdpConfigurationApiService>()
+                .RegisterType<IRdpSessionConfigurationApiService, RdpSessionConfigurationApiService>()
+                .RegisterType<IAzureAdAuthenticationService, AzureAdAuthenticationService>()
+                .RegisterType<IShortcutProcessor, ShortcutProcessor>();
         }
     }
 }

@@ -4,7 +4,7 @@ namespace EVDEFEN.Connector.Application.Rdp.RdpFile
     {
         /// <summary>
         /// The .rdp file template for a RemoteApp session, with the placeholders {address},
-        /// {program}, {cmdline} and {name}.
+        /// {program}, {cmdline}, {name} and {azurejoined}.
         /// </summary>
         string ExtractTemplate();
     }
