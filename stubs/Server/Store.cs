@@ -48,7 +48,8 @@ public class Domain
     public Branding Branding { get; set; }
     public JsonObject Rdp { get; set; }
     public bool IsOnPremise => (Origin & 1) != 0;
-    public bool AdReachable => !IsOnPremise || Sentries.Any(s => s.IsOnline);
+    // A domain not activated yet has no sentry: its admin signs in without Active Directory.
+    public bool AdReachable => !IsOnPremise || Status != 1 || Sentries.Any(s => s.IsOnline);
 }
 
 public class User

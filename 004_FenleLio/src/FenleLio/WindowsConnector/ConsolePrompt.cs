@@ -22,6 +22,7 @@ using Application.Shortcut;
 using Application.User;
 using Application.User.Phone.Services;
 using Common.Enums;
+using Common.Exceptions;
 using Domain;
 using Domain.Machine;
 using Domain.Rdp;
@@ -43,6 +44,8 @@ namespace FenleLio.WindowsConnector
         private readonly IUnityContainer _container;
         private readonly TextWriter _output;
         private readonly Dictionary<string, Func<string[], Task<object>>> _commands;
+        // The name typed at sign-in, which the MFA reset sends before any password sign-in.
+        private string _signinName;
 
         public ConsolePrompt(IUnityContainer container, TextWriter output)
         {
@@ -50,8 +53,9 @@ namespace FenleLio.WindowsConnector
             _output = output;
             _commands = new Dictionary<string, Func<string[], Task<object>>>
             {
-                ["signin"] = async a => await Get<IUserService>().PerformSigninValidationWithCheckAsync(a[0]),
+                ["signin"] = async a => await Get<IUserService>().PerformSigninValidationWithCheckAsync(_signinName = a[0]),
                 ["login"] = Login,
+                ["mfa-code"] = async a => { await Get<IUserService>().RequestMfaCodeAsync(UserId); return "sent"; },
                 ["mfa-push"] = MfaPush,
                 ["authenticator"] = async a => await Get<ILoginApiService>().CheckIfMfaSetupWithTGAuthenticatorAsync(a[0]),
                 ["trusted-login"] = async a => await Get<ITrustedDeviceAuthenticationService>()
@@ -72,7 +76,7 @@ namespace FenleLio.WindowsConnector
                 ["skip-phone-setup"] = async a => { await Password().SkipForeverPhoneSetupForPasswordReset(); return "skipped"; },
                 ["change-password"] = async a => { await Password().ChangePasswordAsync(UserId, a[0], a[1]); return "changed"; },
                 ["countries"] = async a => await Get<PhoneCodeLoader>().Load(),
-                ["mfa-email"] = async a => await Get<ISetupMfaApiService>().RequestVerificationCodeByEmailAsync(a[0], UserId),
+                ["mfa-email"] = async a => await Get<ISetupMfaApiService>().RequestVerificationCodeByEmailAsync(Email(a[0]), UserId),
                 ["mfa-sms"] = async a => await Get<ISetupMfaApiService>().RequestVerificationCodeByTextMessageAsync(a[0], int.Parse(a[1]), UserId),
                 ["verify-sms"] = async a => await Get<ISetupMfaApiService>().VerifySmsPinAsync(
                     new SmsVerificationDto { Username = ApplicationContext.Instance.UserName, Phone = a[0], PhoneCountryCode = int.Parse(a[1]), MfaHash = a[2], MfaPin = a[3] }),
@@ -80,7 +84,7 @@ namespace FenleLio.WindowsConnector
                     new MfaDataDto { MfaType = Enum.Parse<MfaType>(a[0], true), PinHash = a[1], Code = a[2] }),
                 ["mfa-setup-wait"] = MfaSetupWait,
                 ["mfa-reset-phone"] = async a => await Get<IResetMfaApiService>().VerifyPhoneNumberAsync(a[0]),
-                ["mfa-reset"] = async a => { await Get<IResetMfaApiService>().ResetMfaAsync(ResetMfaDto.Create(ApplicationContext.Instance.UserName, a[0], a[1])); return "reset"; },
+                ["mfa-reset"] = async a => { await Get<IResetMfaApiService>().ResetMfaAsync(ResetMfaDto.Create(_signinName, a[0], a[1])); return "reset"; },
                 ["desktops"] = async a => await Get<IMachinesService>().LoadMyDesktops(ApplicationContext.Instance.UserRole, Query(a), CancellationToken.None),
                 ["customer-desktops"] = async a => await Get<IMachinesService>().LoadCustomerDesktops(Query(a), CancellationToken.None),
                 ["domains"] = async a => await Get<ICustomerDomainService>().LoadCustomerDomains(Query(a), CancellationToken.None),
@@ -188,6 +192,12 @@ namespace FenleLio.WindowsConnector
         private IRdpConfigurationApiService RdpSettings() => Get<IRdpConfigurationApiService>();
 
         private static string Query(string[] args) => args.Length > 0 ? string.Join(" ", args) : null;
+
+        /// <summary>
+        /// The MFA setup window checks the email it is given before the call.
+        /// </summary>
+        private static string Email(string email) =>
+            ValidationHelper.IsEmailValid(email) ? email : throw new NotValidUserInputException("Entered email address is not valid.");
 
         private static IEnumerable<Guid> Ids(string ids) => ids.Split(',').Select(Guid.Parse).ToArray();
 

@@ -14,7 +14,7 @@ namespace FenleLio.WindowsConnector.Infrastructure
 {
     /// <summary>
     /// Opens the relay tunnel for the connection, then runs the RDP client (mstsc) against the
-    /// tunnel's local port until it exits, and closes the tunnel.
+    /// tunnel's local port until it exits, printing what it prints, and closes the tunnel.
     /// </summary>
     public class RdpConnectorAdapter : IRdpConnectorAdapter
     {
@@ -22,13 +22,16 @@ namespace FenleLio.WindowsConnector.Infrastructure
 
         private readonly IRdpFileTemplateExtractionService _templateExtractionService;
         private readonly IRdpSessionConfigurationApiService _sessionConfigurationApiService;
+        private readonly TextWriter _output;
 
         public RdpConnectorAdapter(
             IRdpFileTemplateExtractionService templateExtractionService,
-            IRdpSessionConfigurationApiService sessionConfigurationApiService)
+            IRdpSessionConfigurationApiService sessionConfigurationApiService,
+            TextWriter output)
         {
             _templateExtractionService = templateExtractionService;
             _sessionConfigurationApiService = sessionConfigurationApiService;
+            _output = output;
         }
 
         public async Task EstablishConnectionAsync(RdpConnectionParameters connectionParameters)
@@ -59,7 +62,8 @@ namespace FenleLio.WindowsConnector.Infrastructure
                         .Replace("{azurejoined}", connectionParameters.IsAzureJoined ? "1" : "0"));
                 }
 
-                using var process = Process.Start(new ProcessStartInfo(RdpClient, arguments) { UseShellExecute = false });
+                using var process = Process.Start(new ProcessStartInfo(RdpClient, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+                await _output.WriteAsync(await process.StandardOutput.ReadToEndAsync());
                 await process.WaitForExitAsync();
             }
             finally
