@@ -27,7 +27,7 @@ namespace MonkeyCache.LiteDB
                 connectionString.Password = EncryptionKey;
             }
 
-            _entries = new LiteDatabase(connectionString).GetCollection<BsonDocument>("Bananas");
+            _entries = new LiteDatabase(connectionString).GetCollection<BsonDocument>("Entries");
         }
 
         public static string ApplicationId { get; set; } = string.Empty;
