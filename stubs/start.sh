@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
-# The start against the stand-ins: certificates, the stand-in server, stubs/mstsc on PATH and the
-# stand-in settings in the settings folder, then the program (its arguments are passed on).
+# The start against the stand-ins: certificates, the stand-in server, stubs/mstsc and stubs/xdg-open
+# on PATH and the stand-in settings in the settings folder, then the program (its arguments are
+# passed on).
 set -euo pipefail
 root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${FENLELIO_STUB_PORT:-5443}"
@@ -22,8 +23,9 @@ cat >"$settings/appsettings.json" <<JSON
 {
   "BaseUrl": "https://localhost:$port/",
   "Environment": "Other",
-  "AzureAd": { "ClientId": "00000000-0000-0000-0000-000000000000", "RedirectUri": "http://localhost" },
+  "AzureAd": { "ClientId": "00000000-0000-0000-0000-000000000000", "RedirectUri": "http://localhost",
+               "Authority": "https://localhost:$port/stub-tenant/" },
   "RdpSigningUrl": "https://localhost:$port/api/SignRdpContent/SignContent"
 }
 JSON
-PATH="$root/stubs/mstsc:$PATH" dotnet "$root/004_FenleLio/bin/Debug/net10.0/FenleLio.dll" "$@"
+PATH="$root/stubs/mstsc:$root/stubs/xdg-open:$PATH" dotnet "$root/004_FenleLio/bin/Debug/net10.0/FenleLio.dll" "$@"

@@ -70,7 +70,8 @@ namespace Application
                 AzureAd = new AzureAd
                 {
                     ClientId = azureAd.ClientId,
-                    RedirectUri = azureAd.RedirectUri
+                    RedirectUri = azureAd.RedirectUri,
+                    Authority = azureAd.Authority
                 };
             }
             catch (Exception ex)
@@ -107,5 +108,6 @@ namespace Application
     {
         public string ClientId { get; internal set; }
         public string RedirectUri { get; internal set; }
+        public string Authority { get; internal set; }
     }
 }

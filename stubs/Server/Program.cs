@@ -1,7 +1,8 @@
 // Stand-in for the FenleLio web service that the client calls: the REST endpoints of the services in
 // 003_Application, the old ASP.NET SignalR "synchronizationHub", the connector credentials, the
-// FenleLio relay (TCP) and the Azure relay (websocket) ends, which also play the remote desktop, and
-// the RDP file signing endpoint. HTTPS on loopback only, with the certificate stubs/certs.sh makes.
+// FenleLio relay (TCP) and the Azure relay (websocket) ends, which also play the remote desktop, the
+// RDP file signing endpoint and the Azure AD authority's endpoints (AzureAd.cs). HTTPS on loopback
+// only, with the certificate stubs/certs.sh makes.
 //
 // Run:  dotnet run --project stubs/Server -- --urls https://localhost:5443 [--RelayPort 0] [--Outbox path]
 // In-process: await StubServer.StartAsync(httpsPort: 0, dataDir: AppContext.BaseDirectory)
@@ -95,6 +96,7 @@ public sealed class StubServer : IAsyncDisposable
         ResourceApi.Map(app, store);
         store.Hub.Map(app);
         Relays.MapAzureRelay(app, store);
+        AzureAd.Map(app, store);
 
         server._relay = new TcpListener(IPAddress.Loopback, settings.RelayPort);
         server._relay.Start();

@@ -47,8 +47,9 @@ public static class ResourceApi
             J(s.CustomerDomains(u).Where(d => d.Status == 1 || c.Request.Query["onlyActiveDomains"] != "true").Select(d => new { d.Id, d.DnsName }))));
 
         // ---- the connector link ----
+        // An Azure AD user's shortcut has no password: it comes as null.
         app.MapPost("/api/encryption/encrypt", async (HttpContext c) =>
-            s.Me(c) == null ? Results.Unauthorized() : J(Store.Seal(JsonSerializer.Deserialize<string>(await new StreamReader(c.Request.Body).ReadToEndAsync()), s.SecretKey)));
+            s.Me(c) == null ? Results.Unauthorized() : J(Store.Seal(JsonSerializer.Deserialize<string>(await new StreamReader(c.Request.Body).ReadToEndAsync()) ?? string.Empty, s.SecretKey)));
         app.MapGet("/api/encryption/encrypt", (HttpContext c) => Signed(c, u => J(Store.Seal(c.Request.Query["text"], s.SecretKey))));
 
         app.MapGet("/api/connectors/getconnectoruri", (HttpContext c) => Signed(c, u =>

@@ -20,6 +20,13 @@ namespace Tests.Jobs
     /// </summary>
     public sealed class JobHost : IAsyncDisposable
     {
+        /// <summary>
+        /// The Azure AD stand-in of every host: AzureAdAuthenticationService builds its MSAL client
+        /// once a process, so its authority must stay the same from test to test.
+        /// </summary>
+        private static readonly Lazy<Task<StubServer>> AzureAdServer = new Lazy<Task<StubServer>>(() =>
+            StubServer.StartAsync(0, AppContext.BaseDirectory, Path.Combine(Path.GetTempPath(), "fenlelio-tests", "azure-outbox.txt")));
+
         private readonly StringWriter _output = new StringWriter();
 
         private JobHost()
@@ -45,17 +52,21 @@ namespace Tests.Jobs
             host.Server = await StubServer.StartAsync(args);
 
             var baseUrl = host.Server.BaseUrl;
+            var authority = (await AzureAdServer.Value).BaseUrl + "stub-tenant/";
             File.WriteAllText(Path.Combine(host.SettingsFolder, "appsettings.json"),
                 "{\"BaseUrl\":\"" + baseUrl + "\",\"Environment\":\"Other\","
-                + "\"AzureAd\":{\"ClientId\":\"00000000-0000-0000-0000-000000000000\",\"RedirectUri\":\"http://localhost\"},"
+                + "\"AzureAd\":{\"ClientId\":\"00000000-0000-0000-0000-000000000000\",\"RedirectUri\":\"http://localhost\",\"Authority\":\"" + authority + "\"},"
                 + "\"RdpSigningUrl\":\"" + baseUrl + "api/SignRdpContent/SignContent\"}");
 
-            var mstsc = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs/mstsc"));
+            var stubs = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../stubs"));
             var path = Environment.GetEnvironmentVariable("PATH") ?? string.Empty;
-            if (!path.StartsWith(mstsc))
+            if (!path.StartsWith(stubs))
             {
-                Environment.SetEnvironmentVariable("PATH", mstsc + Path.PathSeparator + path);
+                Environment.SetEnvironmentVariable("PATH", string.Join(Path.PathSeparator, Path.Combine(stubs, "mstsc"), Path.Combine(stubs, "xdg-open"), path));
             }
+
+            // The MSAL token cache file of a stay-signed-in domain goes in the test's own folder.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder);
 
             ApplicationContext.Instance.Flush();
             host.Container = FenleLio.WindowsConnector.Program.CreateContainer(host.SettingsFolder, folder, host._output);

@@ -55,6 +55,21 @@ namespace Tests.Jobs
             Assert.True(File.Exists(path));
         }
 
+        [Fact]
+        public async Task Azure_user_shortcut_signs_in_silently_and_opens_the_desktop()
+        {
+            await using var host = await JobHost.StartAsync();
+            await host.Run("signin azure@cloud.example", "azure-login azure@cloud.example");
+            var path = (await host.Run("shortcut c0000000-0000-0000-0000-000000000008")).Trim();
+
+            var output = await StartWithAsync(host, path);
+            // The MSAL client and its accounts last as long as the process: sign out for the next test.
+            await host.Run("azure-logout azure@cloud.example");
+
+            Assert.Contains("CLOUD-VM1: desktop", output);
+            Assert.EndsWith($"Shortcut Success: {path}", output.Trim());
+        }
+
         [Theory]
         [InlineData(false, "Failed")] // ShortcutFileNotFound
         [InlineData(true, "Success")] // CorruptedShortcutFile: unreadable, deleted

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Net;
-using System.Net.Http;
 using System.Threading.Tasks;
 using Application.Context;
 using Application.Services.Credentials;
@@ -89,34 +87,23 @@ namespace Tests.Jobs
         }
 
         [Fact]
-        public async Task Azure_sign_in_without_azure_ad_fails_silent_is_false_and_logout_signs_out()
+        public async Task Azure_sign_in_keeps_the_account_until_sign_out_and_refuses_other_users()
         {
             await using var host = await JobHost.StartAsync();
             await host.Run("signin azure@cloud.example");
 
+            var login = Json(await host.Run("azure-login azure@cloud.example"));
             var silent = await host.Run("azure-silent azure@cloud.example");
-            // Keeps Azure AD and any browser out: MSAL's HTTP goes to a closed loopback port, and no
-            // browser opener is on PATH.
-            var (path, proxy) = (Environment.GetEnvironmentVariable("PATH"), HttpClient.DefaultProxy);
-            Environment.SetEnvironmentVariable("PATH", host.SettingsFolder);
-            HttpClient.DefaultProxy = new WebProxy("http://127.0.0.1:9", true);
-            string login;
-            try
-            {
-                login = await host.Run("azure-login azure@cloud.example");
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("PATH", path);
-                HttpClient.DefaultProxy = proxy;
-            }
-
-            await host.SignIn("admin@msp.example");
             var logout = await host.Run("azure-logout azure@cloud.example");
+            var silentAfterLogout = await host.Run("azure-silent azure@cloud.example");
+            await host.Run("signin admin@msp.example");
+            var refused = await host.Run("azure-login admin@msp.example");
 
-            Assert.Equal("false", silent.Trim());
-            Assert.StartsWith("MsalClientException: ", login);
+            Assert.Equal("azure@cloud.example", (string)login["email"]);
+            Assert.Equal("true", silent.Trim());
             Assert.Equal("signed out", logout.Trim());
+            Assert.Equal("false", silentAfterLogout.Trim());
+            Assert.StartsWith("MsalServiceException: ", refused);
             Assert.Null(ApplicationContext.Instance.UserInfo);
         }
 

@@ -25,6 +25,7 @@ namespace Application.Services.AzureAd
         private static readonly IPublicClientApplication _publicClientApp =
             PublicClientApplicationBuilder.Create(AppSettings.AzureAd.ClientId)
                                           .WithRedirectUri(AppSettings.AzureAd.RedirectUri)
+                                          .WithAuthority(AppSettings.AzureAd.Authority, false)
                                           .Build();
 
         private readonly IUserService _userService;
