@@ -200,7 +200,7 @@ namespace Tests.Jobs
         }
 
         [Theory]
-        [InlineData("app-params c0000000-0000-0000-0000-000000000005 Notepad", "{\"ApplicationPath\":\"C:\\\\Windows\\\\System32\\\\notepad.exe\",\"ApplicationCmdParams\":\"\"}")]
+        [InlineData("app-params c0000000-0000-0000-0000-000000000001 Admin Console", "{\"ApplicationPath\":\"C:\\\\Windows\\\\System32\\\\mmc.exe\",\"ApplicationCmdParams\":\"compmgmt.msc\"}")]
         [InlineData("branding d0000000-0000-0000-0000-000000000001", "\"CompanyName\":\"Example MSP\"")]
         public async Task App_parameters_and_branding_are_read_without_signing_in(string command, string expected)
         {

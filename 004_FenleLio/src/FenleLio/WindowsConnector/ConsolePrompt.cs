@@ -102,7 +102,7 @@ namespace FenleLio.WindowsConnector
                 ["assigned-domain"] = async a => await RdpSettings().GetAssignedDomainAsync(),
                 ["customer-domains"] = async a => await RdpSettings().GetCustomerDomainsAsync(),
                 ["is-admin"] = async a => await RolesHelper.CheckIfUserAdminAsync(RdpSettings(), a.Length > 0 ? Guid.Parse(a[0]) : (Guid?)null),
-                ["app-params"] = async a => await Get<IRdpSessionConfigurationApiService>().GetApplicationParametersAsync(new Uri(AppSettings.BaseUrl).Authority, Guid.Parse(a[0]), a[1]),
+                ["app-params"] = async a => await Get<IRdpSessionConfigurationApiService>().GetApplicationParametersAsync(new Uri(AppSettings.BaseUrl).Authority, Guid.Parse(a[0]), Query(a.Skip(1).ToArray())),
                 ["sign-rdp"] = async a => await Get<IRdpSessionConfigurationApiService>().SignRdpFileContent(File.ReadAllText(a[0]), a[1]),
                 ["branding"] = async a => await Get<IBrandingApiService>().GetBrandingAsync(Guid.Parse(a[0])),
                 ["shortcut"] = CreateShortcut,
