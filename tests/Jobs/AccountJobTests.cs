@@ -98,7 +98,7 @@ namespace Tests.Jobs
             Assert.True((bool)Json(await host.SignIn("setup@mfa.example"))["UserInfo"]["mustSetupMfa"]);
 
             Assert.Equal("NotValidUserInputException: Entered email address is not valid.", (await host.Run("mfa-email setup@mfa")).Trim());
-            var code = Json(await host.Run("mfa-email setup@mfa.org"));
+            var code = Json(await host.Run("mfa-email setup+mfa@mfa.example"));
             var set = await host.Run($"mfa-set Email {code["PinHash"]} {host.LastCode()}");
 
             Assert.Equal("true", set.Trim());

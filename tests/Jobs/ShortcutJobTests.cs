@@ -55,24 +55,28 @@ namespace Tests.Jobs
             Assert.True(File.Exists(path));
         }
 
-        [Fact]
-        public async Task Azure_user_shortcut_signs_in_silently_and_opens_the_desktop()
+        [Theory]
+        [InlineData(null, "Success")]
+        [InlineData("11111111-2222-3333-4444-555555555555", "Failed")] // trusted on another device: deleted
+        public async Task Azure_user_shortcut_signs_in_silently_and_opens_the_desktop(string trustedDevice, string status)
         {
             await using var host = await JobHost.StartAsync();
             await host.Run("signin azure@cloud.example", "azure-login azure@cloud.example");
             var path = (await host.Run("shortcut c0000000-0000-0000-0000-000000000008")).Trim();
+            host.Server.Store.Data.Users.First(u => u.Username == "azure@cloud.example").TrustedDeviceId = trustedDevice;
 
             var output = await StartWithAsync(host, path);
             // The MSAL client and its accounts last as long as the process: sign out for the next test.
             await host.Run("azure-logout azure@cloud.example");
 
-            Assert.Contains("CLOUD-VM1: desktop", output);
-            Assert.EndsWith($"Shortcut Success: {path}", output.Trim());
+            Assert.Equal(trustedDevice == null, output.Contains("CLOUD-VM1: desktop"));
+            Assert.EndsWith($"Shortcut {status}: {path}", output.Trim());
+            Assert.Equal(trustedDevice == null, File.Exists(path));
         }
 
         [Theory]
         [InlineData(false, "Failed")] // ShortcutFileNotFound
-        [InlineData(true, "Success")] // CorruptedShortcutFile: unreadable, deleted
+        [InlineData(true, "Failed")] // CorruptedShortcutFile: unreadable, deleted
         public async Task Missing_or_unreadable_shortcut_files_are_reported(bool exists, string status)
         {
             await using var host = await JobHost.StartAsync();
@@ -87,15 +91,16 @@ namespace Tests.Jobs
         }
 
         [Theory]
-        [InlineData("other-device", "Success", false, false)] // CorruptedShortcutFile: made on another device
+        [InlineData("other-device", "Failed", false, false)] // CorruptedShortcutFile: made on another device
         [InlineData("azure-user", "Warning", true, true)] // AzureUserShortcut: silent sign-in impossible
         [InlineData("no-credentials", "Failed", false, false)] // CredentialsNotFound
         [InlineData("unknown-user", "Failed", true, true)] // UserAuthentificationFailed: validation failed, kept to retry
         [InlineData("no-trusted-devices", "Failed", false, true)] // UserAuthentificationFailed: domain forbids trusted devices
         [InlineData("expired", "Warning", true, true)] // ExpiredCredentials
         [InlineData("expired-mfa-required", "Failed", true, true)] // ExpiredCredentials, MFA required but not set up
-        [InlineData("trusted-elsewhere", "Success", false, false)] // RunRdpSession: IncorrectTrustedDevice
+        [InlineData("trusted-elsewhere", "Failed", false, false)] // RunRdpSession: IncorrectTrustedDevice
         [InlineData("password-changed", "Warning", true, true)] // RunRdpSession: device authentication failed
+        [InlineData("machine-offline", "Failed", true, true)] // RunRdpSession: the session could not start
         public async Task Shortcut_handlers_answer_what_changed_since_the_shortcut_was_made(string change, string status, bool shortcutKept, bool credentialsKept)
         {
             await using var host = await JobHost.StartAsync();
@@ -132,6 +137,9 @@ namespace Tests.Jobs
                     break;
                 case "password-changed":
                     admin.Password = "Changed1!";
+                    break;
+                case "machine-offline":
+                    host.Server.Store.Data.Machines.First(m => m.Id == Guid.Parse("c0000000-0000-0000-0000-000000000001")).IsActive = false;
                     break;
             }
 

@@ -86,13 +86,13 @@ namespace Tests.Rules
 
         [Theory]
         [InlineData("user.name-1@mail.co.uk", true)]
-        [InlineData("a@mail.example.com", false)]
+        [InlineData("a+b@mail.example.com", true)]
         [InlineData("a@b.co", true)]
         [InlineData("a@b.c", false)]
-        [InlineData("a@b.info", false)]
+        [InlineData("a@b.info", true)]
         [InlineData("a b@c.com", false)]
         [InlineData(" ", false)]
-        public void EmailsNeedUserDomainAndShortSuffixes(string email, bool valid)
+        public void EmailsNeedUserDomainAndSuffix(string email, bool valid)
         {
             Assert.Equal(valid, ValidationHelper.IsEmailValid(email));
         }

@@ -21,8 +21,8 @@ namespace Application.Services.BrandingApi
 
         public async Task<BrandingDto> GetBrandingAsync(Guid domainId)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, $"api/Company/GetNativeBranding?domainId={domainId}");
-            var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
+            using var request = new HttpRequestMessage(HttpMethod.Get, $"api/Company/GetNativeBranding?domainId={domainId}");
+            using var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
             var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
 
             // Every non-success status returns null, so callers must treat null as "no branding

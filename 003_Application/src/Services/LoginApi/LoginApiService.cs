@@ -152,8 +152,21 @@ namespace Application.Services.LoginApi
             var responseContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             // Parsed dynamically because the error body's shape depends on the status: an object
             // with errorMessage and seconds for 403, an object with message for others, a JSON
-            // string for 409.
-            dynamic content = JsonConvert.DeserializeObject<dynamic>(responseContent);
+            // string for 409. An empty or non-JSON body gives the status and reason phrase.
+            dynamic content;
+            try
+            {
+                content = JsonConvert.DeserializeObject<dynamic>(responseContent);
+            }
+            catch (JsonReaderException)
+            {
+                content = null;
+            }
+
+            if (content == null)
+            {
+                throw new ApiResponseException(response.StatusCode, response.ReasonPhrase);
+            }
 
             switch (response.StatusCode)
             {

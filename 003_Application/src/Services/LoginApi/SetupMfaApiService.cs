@@ -50,9 +50,8 @@ namespace Application.Services.LoginApi
 
         public async Task<MfaVerificationCodeDto> RequestVerificationCodeByEmailAsync(string userEmail, Guid userId)
         {
-            // The email and id are interpolated into the query unescaped. Characters such as '+'
-            // or '&' in the address reach the server altered or split.
-            var request = new HttpRequestMessage(HttpMethod.Get, $"api/auth/mfa/RequestVerificationCodeByEmail?emailAddress={userEmail}&userId={userId}");
+            // The email is escaped, so '+' or '&' in the address reach the server unchanged.
+            var request = new HttpRequestMessage(HttpMethod.Get, $"api/auth/mfa/RequestVerificationCodeByEmail?emailAddress={Uri.EscapeDataString(userEmail)}&userId={userId}");
             var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
             var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (response.IsSuccessStatusCode)

@@ -87,13 +87,12 @@ namespace Application.Services.LoginApi
 
             var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
             var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            // Deserialization happens before any status check. A success body such as "true"
-            // deserializes to a string too, but a non-JSON error body throws here.
-            var error = JsonConvert.DeserializeObject<string>(jsonString);
             if (response.StatusCode == HttpStatusCode.BadRequest)
             {
-                // The Content null check sits after the body was already read, so it does not
-                // guard the read above.
+                // A 400 body is a JSON string; other error bodies are only logged below. The
+                // Content null check sits after the body was already read, so it does not guard
+                // the read above.
+                var error = JsonConvert.DeserializeObject<string>(jsonString);
                 throw new ApiResponseException(response.StatusCode, response.Content != null ? error : string.Empty);
             }
 

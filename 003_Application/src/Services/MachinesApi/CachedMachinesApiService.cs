@@ -48,9 +48,8 @@ namespace Application.Services.MachinesApi
 
         public async Task<Uri> GetConnectorUriAsync(Guid machineId, string userLogin, string passwordHash, string applicationName = null)
         {
-            // Login and hash are inserted unencoded, unlike the app name. Any value containing
-            // '&', '=' or '#' changes the query.
-            string requestApi = $"?machineId={machineId}&userLogin={userLogin}&passwordHash={passwordHash}";
+            // Login, hash and app name are URL encoded, so no value can change the query.
+            string requestApi = $"?machineId={machineId}&userLogin={HttpUtility.UrlEncode(userLogin)}&passwordHash={HttpUtility.UrlEncode(passwordHash)}";
             if (applicationName != null)
             {
                 requestApi += "&appName=" + HttpUtility.UrlEncode(applicationName);
@@ -200,9 +199,9 @@ namespace Application.Services.MachinesApi
 
         private static string MakeCacheKey(Uri requestUri)
         {
-            // The user id prefix keeps users' entries apart. Spaces become underscores, for
-            // example "42_api/v2/Machines/AssignedMachines?q=a_b".
-            return $"{ApplicationContext.Instance.UserInfo.Id}_{requestUri.ToString().Replace(' ', '_')}";
+            // The user id prefix keeps users' entries apart. Spaces become %20, for example
+            // "42_api/v2/Machines/AssignedMachines?q=a%20b".
+            return $"{ApplicationContext.Instance.UserInfo.Id}_{requestUri.ToString().Replace(" ", "%20")}";
         }
 
         private void SaveToCache<T>(T data, string cacheKey)

@@ -56,22 +56,22 @@ namespace Application.Shortcut.Handlers
 
             var authenticationResult = await AuthenticateDeviceAsync(context.ShortcutData.DeviceId);
 
-            // A shortcut run on the wrong trusted device is deleted, yet this path still falls
-            // through and shows Success.
+            // A shortcut run on the wrong trusted device is deleted.
             if (authenticationResult == AuthenticationResult.IncorrectTrustedDevice)
             {
                 LogError(Error.FromMessage("There is an attempt to run the shortcut file on the incorrect trusted device."));
                 _shortcutService.DeleteShortcut(context.FilePath);
             }
 
+            var started = false;
             if (authenticationResult == AuthenticationResult.OK)
             {
-                await TryStartRdpSessionAsync(context);
+                started = await TryStartRdpSessionAsync(context);
             }        
 
-            // Success is shown after a device authentication failure too, and regardless of what
-            // TryStartRdpSessionAsync returned.
-            await _shortcutUILoader.LoadAsync(ShortcutProcessingStatus.Success, context);
+            // Success is shown only when the session started; a device authentication failure
+            // or a session that could not start shows Failed.
+            await _shortcutUILoader.LoadAsync(started ? ShortcutProcessingStatus.Success : ShortcutProcessingStatus.Failed, context);
         }
 
         private async Task<AuthenticationResult> AuthenticateDeviceAsync(string deviceId)

@@ -50,8 +50,8 @@ namespace Application.Shortcut.Handlers
             LogError(context);
 
             _shortcutService.DeleteShortcut(context.FilePath);
-            // Success is reported after the invalid shortcut has been removed.
-            await _shortcutUILoader.LoadAsync(ShortcutProcessingStatus.Success, context);
+            // Failed is reported after the invalid shortcut has been removed.
+            await _shortcutUILoader.LoadAsync(ShortcutProcessingStatus.Failed, context);
         }
 
         private bool BelongsToCurrentDevice(ShortcutData data)

@@ -41,19 +41,24 @@ namespace Application.Shortcut.Handlers
         public async Task HandleAsync(ShortcutProcessorContext context)
         {
             var authenticationResult = await AuthenticateDeviceAsync(context.Credentials, context.ShortcutData.DeviceId);
+            var status = ShortcutProcessingStatus.Success;
 
             switch (authenticationResult)
             {
                 // Credentials stored for this user are removed together with the shortcut, then
-                // Success is shown.
+                // Failed is shown.
                 case AuthenticationResult.IncorrectTrustedDevice:
                     DeleteCredentials(context.Credentials);
                     _shortcutService.DeleteShortcut(context.FilePath);
+                    status = ShortcutProcessingStatus.Failed;
                     break;
 
                 case AuthenticationResult.OK:
-                    // The session start result is ignored; Success is shown either way.
-                    await TryStartRdpSessionAsync(context);
+                    // A session that could not start shows Failed.
+                    if (!await TryStartRdpSessionAsync(context))
+                    {
+                        status = ShortcutProcessingStatus.Failed;
+                    }
                     break;
 
                 case AuthenticationResult.Failed:
@@ -61,7 +66,7 @@ namespace Application.Shortcut.Handlers
                     return; // will not show successful authentication message
             }           
 
-            await _shortcutUILoader.LoadAsync(ShortcutProcessingStatus.Success, context);
+            await _shortcutUILoader.LoadAsync(status, context);
         }
 
         private async Task<AuthenticationResult> AuthenticateDeviceAsync(Credentials credentials, string deviceId)

@@ -12,7 +12,7 @@ namespace FenleLio.WindowsConnector.Application.Helpers
             }
 
             const string MatchEmailPattern =
-                @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$";
+                @"^([\w\.\-\+]+)@([\w\-]+)((\.(\w){2,})+)$";
 
             var regex = new Regex(MatchEmailPattern);
             return regex.Match(email).Success;
