@@ -24,9 +24,9 @@ namespace Tests.Rules
 
         [Theory]
         [InlineData("[\"onpremise\",\"Azure\"]", DomainOrigin.Hybrid)]
-        [InlineData("[\"OnPremise\",\"OnPremise\"]", DomainOrigin.Azure)]
+        [InlineData("[\"OnPremise\",\"Hybrid\"]", DomainOrigin.Hybrid)]
         [InlineData("[]", DomainOrigin.None)]
-        public void FlagsConverterSumsTheNamedValues(string json, DomainOrigin expected)
+        public void FlagsConverterOrsTheNamedValues(string json, DomainOrigin expected)
         {
             var converter = new FlagsConverter<DomainOrigin>();
 

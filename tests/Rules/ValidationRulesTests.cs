@@ -81,11 +81,13 @@ namespace Tests.Rules
         {
             var field = new ValidatableObject<string>("abc", new IValidationRule<string>[0]);
 
-            field.WithError();
+            field.WithError("Taken");
             Assert.False(field.IsValid);
 
             field.Clear();
             Assert.True(field.IsValid);
+            Assert.Null(field.Error);
+            Assert.Null(field.GetErrors("Value").Cast<object>().Single());
             Assert.Null(field.Value);
             Assert.Null((string)(ValidatableObject<string>)null);
         }

@@ -20,13 +20,13 @@ namespace Common.JsonConverters
             var array = JArray.Load(reader).Values<string>();
 
             var convertedValue = 0;
-            // Values are summed, not ORed, so a repeated name or overlapping combined members
-            // count twice: ["A","A"] with A=1 gives 2.
+            // Values are ORed, so a repeated name or overlapping combined members count once:
+            // ["A","A"] with A=1 gives 1.
             foreach (var i in array)
             {
                 var c = Convert.ToInt32(Enum.Parse(objectType, i, true));
 
-                convertedValue += c;
+                convertedValue |= c;
             }
 
             // An empty array gives the zero value.

@@ -37,6 +37,7 @@ namespace Common.Network
 			// Cookies are expired before the event is raised, so handlers see the session already
 			// cleared.
 			ClearCookies();
+			IsCurrentSessionExpired = true;
 			SessionExpired?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -47,8 +48,10 @@ namespace Common.Network
 			// session.
 			if (response.StatusCode == HttpStatusCode.Unauthorized || response.StatusCode == HttpStatusCode.OK && CheckForInvalidContent(response) || response.StatusCode == HttpStatusCode.BadGateway)
 			{
-				// The response is never returned; the caller gets SessionExpiredException instead.
+				// The response is never returned and is released; the caller gets
+				// SessionExpiredException instead.
 				response.StatusCode = HttpStatusCode.Unauthorized;
+				response.Dispose();
 				IsCurrentSessionExpired = true;
 				ExpireSession();
 				throw new SessionExpiredException();
@@ -66,9 +69,8 @@ namespace Common.Network
 
 		private static bool CheckForInvalidContent(HttpResponseMessage response)
 		{
-			// Only response headers are searched, not content headers, so a Content-Type sent on
-			// the content alone does not trigger expiry.
-			return response.Headers.TryGetValues(HttpResponseHeader.ContentType.ToString(), out var contentHeader) && !contentHeader.Any(str => str.StartsWith(String.Intern("application/json")));
+			// Content-Type is a content header; a response without it does not trigger expiry.
+			return response.Content.Headers.TryGetValues("Content-Type", out var contentHeader) && !contentHeader.Any(str => str.StartsWith(String.Intern("application/json")));
 		}
 	}
 }

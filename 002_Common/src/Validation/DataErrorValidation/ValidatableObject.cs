@@ -95,9 +95,10 @@ namespace Common.Validation.DataErrorValidation
 
 		public void Clear()
 		{
-			// With validate-on-change, resetting the value may run the rules, but HasErrors is
-			// then forced to false.
+			// With validate-on-change, resetting the value may run the rules, but Error and
+			// HasErrors are then cleared.
 			Value = default(T);
+			Error = null;
 			HasErrors = false;
 			RaiseErrorsChanged(nameof(Value));
 		}
