@@ -18,7 +18,7 @@ namespace FenleLio.Connector.AzureRelay.Tunnel.Authorization
             // The signed text must use the same encoding of the address as the sr field, or the
             // signature will not match.
             string stringToSign = WebUtility.UrlEncode(resourceUri) + "\n" + expiry;
-            HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key));
+            using HMACSHA256 hmac = new HMACSHA256(Encoding.UTF8.GetBytes(key));
             string signature = Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(stringToSign)));
             return string.Format(CultureInfo.InvariantCulture, 
                 "SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}", 

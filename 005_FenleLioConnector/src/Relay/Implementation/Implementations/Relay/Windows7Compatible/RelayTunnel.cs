@@ -126,6 +126,7 @@ namespace FenleLio.Connector.Relay.Implementation.Implementations.Relay.Windows7
                 if (e.RawData.Length == 0 || !rdpSocket.Connected)
                 {
                     ws.Close();
+                    return;
                 }
 
                 rdpSocket.Send(e.RawData);
