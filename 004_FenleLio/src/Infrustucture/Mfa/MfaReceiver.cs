@@ -73,7 +73,7 @@ namespace Infrustucture.Mfa
                 catch (Exception ex)
                 {
                     _authCodeReceivingCancellation.Cancel();
-                    _requestMfaCompletionSrc.SetException(ex);
+                    _requestMfaCompletionSrc.TrySetException(ex);
                 }
                 finally
                 {
