@@ -152,9 +152,9 @@ namespace FenleLio.Connector.Tunnel.Core
                     return state as IRelayTerminatable;
                 }, tunnel, TaskCreationOptions.LongRunning);
 
-            // Runs whenever the task finishes, faulted included; on a fault, reading Result throws
-            // again inside this continuation.
-            tunnelTask.ContinueWith(tsk => { tsk.Result.Terminate(); });
+            // Runs whenever the task finishes, faulted included, and terminates the tunnel it was
+            // started with.
+            tunnelTask.ContinueWith(tsk => { (tsk.AsyncState as IRelayTerminatable).Terminate(); });
             // Logs the AggregateException when Start throws.
             tunnelTask.ContinueWith(tsk =>
             {
