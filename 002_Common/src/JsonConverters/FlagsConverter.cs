@@ -17,20 +17,20 @@ namespace Common.JsonConverters
             if (typeof(TEnum) != objectType)
                 throw new Exception($"Types are different: Generic - {typeof(TEnum)}, Used - {objectType}");
 
-            var array = JArray.Load(reader).Values<string>();
+            var names = JArray.Load(reader).Values<string>();
 
             var convertedValue = 0;
             // Values are ORed, so a repeated name or overlapping combined members count once:
             // ["A","A"] with A=1 gives 1.
-            foreach (var i in array)
+            foreach (var name in names)
             {
-                var c = Convert.ToInt32(Enum.Parse(objectType, i, true));
+                var flagValue = Convert.ToInt32(Enum.Parse(objectType, name, true));
 
-                convertedValue |= c;
+                convertedValue |= flagValue;
             }
 
             // An empty array gives the zero value.
-            return (TEnum)Enum.ToObject(objectType, convertedValue);
+            return Enum.ToObject(objectType, convertedValue);
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -53,10 +53,10 @@ namespace Common.Network
 			return base.SendAsync(request);
 		}
 
-		public new Task<HttpResponseMessage> GetAsync(string message)
+		public new Task<HttpResponseMessage> GetAsync(string requestUri)
 		{
 			_connectivityCheck?.CheckInternetConnection();
-			return base.GetAsync(message);
+			return base.GetAsync(requestUri);
 		}
 
 		public new Task<HttpResponseMessage> PostAsync(string requestUri, HttpContent content)

@@ -70,7 +70,7 @@ namespace Common.Network
 		private static bool CheckForInvalidContent(HttpResponseMessage response)
 		{
 			// Content-Type is a content header; a response without it does not trigger expiry.
-			return response.Content.Headers.TryGetValues("Content-Type", out var contentHeader) && !contentHeader.Any(str => str.StartsWith(String.Intern("application/json")));
+			return response.Content.Headers.TryGetValues("Content-Type", out var contentHeader) && !contentHeader.Any(str => str.StartsWith("application/json"));
 		}
 	}
 }

@@ -4,7 +4,7 @@ namespace Common.Validation.DataErrorValidation.Rules
 	{
 		private const string ErrorMessage = "Value is too long";
 
-		public string ValidationMessage { get; set; } = "Value is too long";
+		public string ValidationMessage { get; set; } = ErrorMessage;
 
 		public MaxLengthValidation(int length)
 		{

@@ -4,7 +4,7 @@ namespace Common.Validation.DataErrorValidation.Rules
 	{
 		private const string ErrorMessage = "Value is too short";
 
-		public string ValidationMessage { get; set; } = "Value is too short";
+		public string ValidationMessage { get; set; } = ErrorMessage;
 
 		public MinLengthValidation(int length)
 		{

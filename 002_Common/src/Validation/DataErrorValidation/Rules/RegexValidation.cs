@@ -6,7 +6,7 @@ namespace Common.Validation.DataErrorValidation.Rules
 	{
 		private const string ErrorMessage = "Value doen't match the pattern";
 
-		public string ValidationMessage { get; set; } = "Value doen't match the pattern";
+		public string ValidationMessage { get; set; } = ErrorMessage;
 
 		public RegexValidation(string pattern)
 		{

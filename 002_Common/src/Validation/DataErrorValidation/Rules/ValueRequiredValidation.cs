@@ -4,7 +4,7 @@ namespace Common.Validation.DataErrorValidation.Rules
 	{
 		private const string ErrorMessage = "This field is required.";
 
-		public string ValidationMessage { get; set; } = "This field is required.";
+		public string ValidationMessage { get; set; } = ErrorMessage;
 
 		/// <summary>
 		/// Whitespace-only text counts as a value here, unlike the length rules.
