@@ -31,7 +31,7 @@ namespace Application.CustomerDomain
             {
                 cfg.CreateMap<Domain.CustomerDomain.CustomerDomain, CustomerDomainDto>();
                 cfg.CreateMap<CustomerDomainDto, Domain.CustomerDomain.CustomerDomain>()
-                    .ForMember(model => model.HasSentries, dto => dto.MapFrom(p => p.Sentries.Any()));
+                    .ForMember(model => model.HasSentries, options => options.MapFrom(dto => dto.Sentries.Any()));
             });
 
             _mapper = config.CreateMapper();

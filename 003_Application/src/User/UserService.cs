@@ -30,14 +30,14 @@ namespace Application.User
             ILoginApiService loginApiService,
             ICredentialsManager credentialsManager,
             ITrustedDeviceApiSevice trustedDeviceSevice,
-            HttpClientProvider clientHandler,
+            HttpClientProvider clientProvider,
             ISessionManager sessionManager)
         {
             _loginApiService = loginApiService;
             _credentialsManager = credentialsManager;
             _sessionManager = sessionManager;
             _trustedDeviceSevice = trustedDeviceSevice;
-            _httpClientProvider = clientHandler;
+            _httpClientProvider = clientProvider;
         }
 
         public async Task<UserDto> LoginUserAsync(LoginModel model)
@@ -170,7 +170,7 @@ namespace Application.User
         /// </summary>
         public async Task<UserValidationResult> PerformSigninValidationWithCheckAsync(string userName)
         {
-            var authenticationModel = await PerformSigninValidationAsync(userName).ConfigureAwait(false);
+            var signinValidationResult = await PerformSigninValidationAsync(userName).ConfigureAwait(false);
             var roles = ApplicationContext.Instance.UserRole;
 
             if (roles.HasFlag(Roles.noncorporateuser))
@@ -178,7 +178,7 @@ namespace Application.User
                 throw new LoginException("Invalid login email address", new InvalidRoleException(roles));
             }
 
-            return authenticationModel.MapToSignInResult();
+            return signinValidationResult.MapToSignInResult();
         }
 
         public async Task<bool> AcceptLicenseAgreementAsync()

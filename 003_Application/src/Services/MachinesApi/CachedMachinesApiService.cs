@@ -41,8 +41,8 @@ namespace Application.Services.MachinesApi
         [Obsolete]
         public async Task<string> EncryptAsync(string text)
         {
-            string api = "?text=" + HttpUtility.UrlEncode(text);
-            var requestMessage = new HttpRequestMessage(HttpMethod.Get, "api/encryption/encrypt" + api);
+            string query = "?text=" + HttpUtility.UrlEncode(text);
+            var requestMessage = new HttpRequestMessage(HttpMethod.Get, "api/encryption/encrypt" + query);
             return await GetResultAsync<string>(requestMessage, CancellationToken.None, null);
         }
 
@@ -213,10 +213,9 @@ namespace Application.Services.MachinesApi
         {
             data = default;
             bool exists = Barrel.Current.Exists(cacheKey);
-            // The negation makes this flag true when the entry is still fresh, despite its name.
             // Only an existing, unexpired entry is returned.
-            bool expired = !Barrel.Current.IsExpired(cacheKey);
-            if (exists && expired)
+            bool notExpired = !Barrel.Current.IsExpired(cacheKey);
+            if (exists && notExpired)
             {
                 data = Barrel.Current.Get<T>(cacheKey);
                 return true;

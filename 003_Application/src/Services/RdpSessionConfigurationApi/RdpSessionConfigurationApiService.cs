@@ -54,8 +54,8 @@ namespace Application.Services.RdpSessionConfigurationApi
 
             var requestObject = new HttpRequestMessage(HttpMethod.Post, url);
 
-            var contextObject = new { signingKey, content = rdpContent };
-            var content = JsonConvert.SerializeObject(contextObject);
+            var requestBody = new { signingKey, content = rdpContent };
+            var content = JsonConvert.SerializeObject(requestBody);
             requestObject.Content = new StringContent(content, Encoding.UTF8, "application/json");
 
             var response = await _httpClient.SendAsync(requestObject).ConfigureAwait(false);
