@@ -7,9 +7,9 @@ namespace Application.Rdp
     {
 		Task<bool> IsEulaAccepted();
 		/// <summary>
-		/// Session duration defaults to 20 when omitted; the unit is left to implementations.
+		/// Session duration defaults to CONNECT_RDP_SESSION_DURATION_IN_SECONDS when omitted.
 		/// </summary>
-		Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = 20);
-		Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = 20);
+		Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS);
+		Task ConnectToRemoteResourceAsync(IRemoteResource remoteResource, Credentials credentials, int sessionDuration = AppConstants.CONNECT_RDP_SESSION_DURATION_IN_SECONDS);
 	}
 }
