@@ -39,9 +39,8 @@ namespace Application.Services.AzureAd
 
         public async Task AuthenticateAsync(string username)
         {
-            var tmpUsername = username;
             var azureLoginToken = await GetAzureLoginTokenAsync(username);
-            await AuthenticateAsync(tmpUsername, azureLoginToken);
+            await AuthenticateAsync(username, azureLoginToken);
         }
 
         public async Task SignOutAsync(string username)
@@ -73,9 +72,8 @@ namespace Application.Services.AzureAd
             var isAuthorized = false;
             try
             {
-                var usernameTmp = username;
                 var azureLoginToken = await RequestLoginTokenInSilentMode(username);
-                await AuthenticateAsync(usernameTmp, azureLoginToken);
+                await AuthenticateAsync(username, azureLoginToken);
                 isAuthorized = true;
             }
             catch (MsalUiRequiredException)
@@ -99,8 +97,7 @@ namespace Application.Services.AzureAd
             var accounts = await _publicClientApp.GetAccountsAsync();
             // Usernames are matched case-insensitively, so differently cased input still finds the
             // cached account.
-            var account = accounts.FirstOrDefault(acc => string.Equals(acc.Username, username, System.StringComparison.OrdinalIgnoreCase));
-            return account;
+            return accounts.FirstOrDefault(acc => string.Equals(acc.Username, username, System.StringComparison.OrdinalIgnoreCase));
         }
 
         private async Task<string> GetAzureLoginTokenAsync(string username)

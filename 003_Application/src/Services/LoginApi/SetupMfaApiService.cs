@@ -39,8 +39,7 @@ namespace Application.Services.LoginApi
                 // into the typed dictionary. A null body becomes an empty string, and
                 // deserializing that yields null rather than an empty dictionary.
                 var data = serializer.Deserialize(new JsonTextReader(new StreamReader(stream)));
-                var countries = JsonConvert.DeserializeObject<Dictionary<string, CountryDto>>(data?.ToString() ?? string.Empty);
-                return countries;
+                return JsonConvert.DeserializeObject<Dictionary<string, CountryDto>>(data?.ToString() ?? string.Empty);
             }
 
             // Any non-success status gives an empty dictionary instead of an exception, so callers

@@ -33,14 +33,12 @@ namespace Application.Services.LoginApi
             // The anonymous object is serialized with the property names "username" and
             // "encryptedData", which form the request contract.
             request.Content = new { username, encryptedData }.ToJsonContent();
-            string jsonString;
 
             var response = await _httpClientProvider.Client.SendAsync(request).ConfigureAwait(false);
-            jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+            var jsonString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             if (response.IsSuccessStatusCode)
             {
-                var decrypted = JsonConvert.DeserializeObject<LoginResultDto>(jsonString);
-                return decrypted;
+                return JsonConvert.DeserializeObject<LoginResultDto>(jsonString);
             }
 
             switch (response.StatusCode)

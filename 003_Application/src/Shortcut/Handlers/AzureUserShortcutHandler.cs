@@ -4,7 +4,6 @@ using Domain;
 using Domain.Common;
 using Domain.Shortcut;
 using NLog;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 using FenleLio.WindowsConnector.Application.Helpers;
 
@@ -98,7 +97,7 @@ namespace Application.Shortcut.Handlers
 
         private void LogError(Error error)
         {
-            LogHelper.LogError(_logger, "OpenShortcut", error.Exception, error.Message, (Dictionary<string, object>)error.AdditionalParams);
+            LogHelper.LogError(_logger, "OpenShortcut", error.Exception, error.Message, error.AdditionalParams);
         }
 
         private async Task<bool> TryStartRdpSessionAsync(ShortcutProcessorContext context)

@@ -3,7 +3,6 @@ using Domain;
 using Domain.Common;
 using Domain.Shortcut;
 using NLog;
-using System.Collections.Generic;
 using System.Threading.Tasks;
 
 namespace Application.Shortcut.Handlers
@@ -95,7 +94,7 @@ namespace Application.Shortcut.Handlers
 
         private void LogError(Error error)
         {
-            LogHelper.LogError(_logger, "OpenShortcut", error.Exception, error.Message, (Dictionary<string, object>)error.AdditionalParams);
+            LogHelper.LogError(_logger, "OpenShortcut", error.Exception, error.Message, error.AdditionalParams);
         }
 
         private async Task<bool> TryStartRdpSessionAsync(ShortcutProcessorContext context)

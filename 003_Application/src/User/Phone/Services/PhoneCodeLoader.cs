@@ -38,9 +38,7 @@ namespace Application.User.Phone.Services
             var countries = await _setupMfaService.GetCountriesListAsync();
             // Only the dictionary values are mapped, so entry order follows the dictionary
             // returned by the service.
-            var phoneCodes = _mapper.Map<IEnumerable<PhoneCode>>(countries.Values);
-
-            return phoneCodes;
+            return _mapper.Map<IEnumerable<PhoneCode>>(countries.Values);
         }
     }
 }

@@ -100,15 +100,9 @@ namespace FenleLio.WindowsConnector.Application.Machines.Services
         {
             try
             {
-                IEnumerable<CustomerMachineDto> machinesData = null;
-                PaginationInfo pagination = null;
-
                 var machines = await _machinesApiService.LoadCustomerMachinesAsync(searchAttributes, cancellationToken);
 
-                machinesData = machines.Result;
-                pagination = machines.Pagination;
-
-                return new PaginationResult<Machine>(machinesData.Select(x => MachineMap.MapToDomain(x)), pagination);
+                return new PaginationResult<Machine>(machines.Result.Select(x => MachineMap.MapToDomain(x)), machines.Pagination);
             }
             catch (ApiResponseException)
             {
