@@ -1,5 +1,5 @@
 // Stand-in for the FenleLio web service that the client calls: the REST endpoints of the services in
-// 003_Application, the old ASP.NET SignalR "synchronizationHub", the connector credentials, the
+// Application, the old ASP.NET SignalR "synchronizationHub", the connector credentials, the
 // FenleLio relay (TCP) and the Azure relay (websocket) ends, which also play the remote desktop, the
 // RDP file signing endpoint and the Azure AD authority's endpoints (AzureAd.cs). HTTPS on loopback
 // only, with the certificate stubs/certs.sh makes.
