@@ -36,8 +36,8 @@ using Unity;
 namespace FenleLio.WindowsConnector
 {
     /// <summary>
-    /// Stands in for the missing windows: each typed command is one step of a job, calling the
-    /// service the window called and printing its result, or the exception's type and message.
+    /// Stands in for the windows: each typed command calls the service a window called and prints
+    /// its result, or the exception's type and message.
     /// </summary>
     public class ConsolePrompt
     {
@@ -201,27 +201,27 @@ namespace FenleLio.WindowsConnector
 
         private static IEnumerable<Guid> Ids(string ids) => ids.Split(',').Select(Guid.Parse).ToArray();
 
-        private async Task<object> Login(string[] a)
+        private async Task<object> Login(string[] args)
         {
             await Get<IUserService>().LoginUserAsync(new LoginModel
             {
                 UserId = UserId,
-                UserName = a[0],
-                Password = a[1],
-                UserMfa = a.Length > 2 ? a[2] : null,
-                RememberMe = a.Length > 3 && bool.Parse(a[3])
+                UserName = args[0],
+                Password = args[1],
+                UserMfa = args.Length > 2 ? args[2] : null,
+                RememberMe = args.Length > 3 && bool.Parse(args[3])
             });
             return new { ApplicationContext.Instance.UserInfo, ApplicationContext.Instance.ApplicationRole };
         }
 
-        private async Task<object> MfaPush(string[] a)
+        private async Task<object> MfaPush(string[] args)
         {
             string pin = null;
             var status = await new MfaReceiver(Get<IUserService>()).StartAsync(UserId, code => pin = code, AppConstants.MfaRequestTimeout);
             return new { status, pin };
         }
 
-        private async Task<object> MfaSetupWait(string[] a)
+        private async Task<object> MfaSetupWait(string[] args)
         {
             var received = new TaskCompletionSource<string>();
             using var hub = await Hub.CreateSetUpMfaAsync();
@@ -230,11 +230,11 @@ namespace FenleLio.WindowsConnector
             return await received.Task.WaitAsync(AppConstants.MfaRequestTimeout);
         }
 
-        private async Task<object> Cached(string[] a)
+        private async Task<object> Cached(string[] args)
         {
             var cached = Get<ICachedMachinesApiService>();
-            var query = Query(a.Skip(1).ToArray());
-            return a[0] switch
+            var query = Query(args.Skip(1).ToArray());
+            return args[0] switch
             {
                 "msp" => await cached.LoadMspMachinesAsync(query, CancellationToken.None),
                 "personal" => await cached.LoadPersonalUserMachinesAsync(query, CancellationToken.None),
@@ -257,9 +257,9 @@ namespace FenleLio.WindowsConnector
         /// Makes the shortcut of one of the user's desktops or apps and keeps the credentials it
         /// opens with.
         /// </summary>
-        private async Task<object> CreateShortcut(string[] a)
+        private async Task<object> CreateShortcut(string[] args)
         {
-            var id = Guid.Parse(a[0]);
+            var id = Guid.Parse(args[0]);
             var desktops = await Get<IMachinesService>().LoadMyDesktops(ApplicationContext.Instance.UserRole, null, CancellationToken.None);
             IRemoteResource resource = desktops.Result.FirstOrDefault(machine => machine.Id == id) ?? (IRemoteResource)await FindAppAsync(id);
             var shortcutService = (ShortcutService)Get<IShortcutService>();
