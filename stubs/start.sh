@@ -6,7 +6,7 @@ set -euo pipefail
 root="$(cd "$(dirname "$0")/.." && pwd)"
 port="${FENLELIO_STUB_PORT:-5443}"
 bash "$root/stubs/certs.sh"
-dotnet build "$root/004_FenleLio/FenleLio.csproj" -nologo -v q >/dev/null
+dotnet build "$root/FenleLio/FenleLio.csproj" -nologo -v q >/dev/null
 dotnet build "$root/stubs/Server/Server.csproj" -nologo -v q >/dev/null
 log="$(mktemp -t fenlelio-stub-server.XXXXXX.log)"
 dotnet "$root/stubs/Server/bin/Debug/net10.0/Server.dll" --urls "https://localhost:$port" >"$log" 2>&1 &
@@ -28,4 +28,4 @@ cat >"$settings/appsettings.json" <<JSON
   "RdpSigningUrl": "https://localhost:$port/api/SignRdpContent/SignContent"
 }
 JSON
-PATH="$root/stubs/mstsc:$root/stubs/xdg-open:$PATH" dotnet "$root/004_FenleLio/bin/Debug/net10.0/FenleLio.dll" "$@"
+PATH="$root/stubs/mstsc:$root/stubs/xdg-open:$PATH" dotnet "$root/FenleLio/bin/Debug/net10.0/FenleLio.dll" "$@"
