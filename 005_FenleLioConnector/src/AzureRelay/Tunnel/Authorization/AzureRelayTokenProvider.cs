@@ -30,9 +30,9 @@ namespace FenleLio.Connector.AzureRelay.Tunnel.Authorization
 
         private static string GetExpiry()
         {
-            TimeSpan timeSpan = DateTime.UtcNow - new DateTime(1970, 1, 1);
+            TimeSpan sinceEpoch = DateTime.UtcNow - new DateTime(1970, 1, 1);
             // Expiry is one hour from now in Unix seconds, e.g. 1700000000 now gives 1700003600.
-            return Convert.ToString((int) timeSpan.TotalSeconds + 3600);
+            return Convert.ToString((int) sinceEpoch.TotalSeconds + 3600);
         }
     }
 }

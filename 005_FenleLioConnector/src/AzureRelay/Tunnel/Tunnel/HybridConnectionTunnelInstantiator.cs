@@ -57,7 +57,7 @@ namespace FenleLio.Connector.AzureRelay.Tunnel.Tunnel
 
             // Logs only when the accept loop or connecting threw.
             task.ContinueWith(
-                arg => LogHelper.LogError(arg.Exception, "Azure Relay error"),
+                faultedTask => LogHelper.LogError(faultedTask.Exception, "Azure Relay error"),
                 TaskContinuationOptions.OnlyOnFaulted);
 
             return tunnel;

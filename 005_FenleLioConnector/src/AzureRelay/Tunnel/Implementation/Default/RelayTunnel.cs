@@ -70,9 +70,9 @@ namespace FenleLio.Connector.AzureRelay.Tunnel.Implementation.Default
         /// <summary>
         /// Starts the relay-to-local pump, reusing the same handler with the roles swapped.
         /// </summary>
-        private void StartReadingFromRelay(System.IO.Stream relayStream, System.IO.Stream sourceStream)
+        private void StartReadingFromRelay(System.IO.Stream relayStream, System.IO.Stream localStream)
         {
-            RdpSocketState rdpSocketState = new RdpSocketState(relayStream, sourceStream);
+            RdpSocketState rdpSocketState = new RdpSocketState(relayStream, localStream);
             relayStream.BeginRead(rdpSocketState.Buffer, 0, rdpSocketState.Buffer.Length, OnDataReceive, rdpSocketState);
         }
 

@@ -110,13 +110,7 @@ namespace FenleLio.Connector.Relay.Implementation.Implementations.Relay.Windows7
         /// </summary>
         private WebSocket PrepareHybridConnectionWebSocket(Uri endpoint, Socket rdpSocket)
         {
-            string host = endpoint.Host;
-            int port = endpoint.Port;
-            string absolutePath = endpoint.AbsolutePath;
-            string query = endpoint.Query;
-            string action = "connect";
-            Guid guid = System.Guid.NewGuid();
-            Uri hybridConnectionUri = HybridConnectionUtility.BuildUri(host, port, absolutePath, query, action, guid.ToString());
+            Uri hybridConnectionUri = HybridConnectionUtility.BuildUri(endpoint.Host, endpoint.Port, endpoint.AbsolutePath, endpoint.Query, "connect", Guid.NewGuid().ToString());
             var ws = new WebSocket(hybridConnectionUri.AbsoluteUri);
             ws.Connect();
             // The handler is attached after Connect, so messages arriving before this line are not
