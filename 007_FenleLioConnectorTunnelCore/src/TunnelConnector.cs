@@ -137,7 +137,7 @@ namespace FenleLio.Connector.Tunnel.Core
             var tunnel = new TgRelayTunnel();
 
             // Listens on loopback only, so the local port is reachable from this machine alone.
-            var localEndpoint = new IPEndPoint(IPAddress.Parse("127.0.0.1"), availableLocalPort);
+            var localEndpoint = new IPEndPoint(IPAddress.Loopback, availableLocalPort);
 
             IPEndPoint remoteEndpoint = this.ParseRemoteEndpoint(credentials.FenleLioRelayPublicAddress);
 
